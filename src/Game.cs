@@ -56,7 +56,9 @@ public class Game : MonoBehaviour {
 		}
 	}
 	
-	void Startup () {
+	void Start () {
+		// Update only drives the post-run reset timer, so it stays off until Reset.
+		enabled = false;
 		//initialize values
 		firstSpeed = new securefloat(100);
 		initialSpeed = new securefloat(100);
@@ -71,8 +73,6 @@ public class Game : MonoBehaviour {
 		// The session ID is set first so secure values hashed later in startup match it.
 		NewSessionID();
 		ResetFog();
-		// Update only drives the post-run reset timer, so it stays off until Reset.
-		enabled = false;
 		textVersion.text = gameVersion;
 		ClearValuesFromOldVersions();
 		playerName.Text = PlayerPrefs.GetString("PlayerName", string.Empty);

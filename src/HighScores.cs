@@ -47,7 +47,7 @@ public class HighScores : MonoBehaviour
 	
 	private string secretKey = "YOUR_SECRET_KEY";
 	private string gameID = "accel";
-	private string gameTrackerURL = "http://203.0.113.10/games/track.9.php";
+	public string gameTrackerURL = "http://203.0.113.10/games/track.9.php";
 
 	private string[] highScoreLines = new string[0];
 	public string playerID = string.Empty;
@@ -107,7 +107,7 @@ public class HighScores : MonoBehaviour
 	
 	public void SaveScore(string playerName, securefloat score1)
 	{
-		if (!cheat && GameModes.Singleton.current.HighScoreMode != GameMode.HighScoreModes.None)
+		if (!cheat && GameModes.Singleton.current.HighScoreMode != GameMode.HighScoreModes.DoNotUse)
 		{
 			StartCoroutine(_SaveScore(playerName, score1));
 		}

@@ -184,7 +184,7 @@ public class Player : MonoBehaviour {
 			}
 		}
 		prevPos = transform.position;
-		rigidbody.velocity = transform.forward * speed;
+		rigidbody.velocity = transform.forward * (float)speed;
 
 		if (_controlsEnabled) {
 			GameModes.Singleton.current.OnGameTick(playTime);
@@ -242,10 +242,10 @@ public class Player : MonoBehaviour {
 			}
 		} else {
 			// With controls off, speed eases toward destSpeed at 25 per second.
-			speed = Mathf.MoveTowards(speed, destSpeed, 25 * Time.deltaTime);
+			speed = Mathf.MoveTowards((float)speed, (float)destSpeed, 25 * Time.deltaTime);
 		}
 
-		prevSpeed = speed;
+		prevSpeed = (float)speed;
 
 		string newSpeed = ((int)speed).ToString();
 		if (alive && newSpeed != speedIndicator.text) {

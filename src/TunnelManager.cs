@@ -92,7 +92,7 @@ public class TunnelManager : MonoBehaviour
     running = true;
     // The intro length scales with the starting speed: an initialSpeed of 300 gives 10 straight
     // intro sections.
-    StartTunnelsStraight((int)(Game.Singleton.initialSpeed / 30f));
+    StartTunnelsStraight((int)((float)Game.Singleton.initialSpeed / 30f));
   }
 
   private void StartTunnelsStraight(int number)
