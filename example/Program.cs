@@ -46,6 +46,7 @@ public static class Program {
 
 		Stopwatch clock = Stopwatch.StartNew();
 		double last = 0, waitUntil = 0;
+		int calls = 0;
 		Host.Frame = () => {
 			Thread.Sleep(16);
 			double now = clock.Elapsed.TotalSeconds;
@@ -67,6 +68,8 @@ public static class Program {
 				}
 			}
 			if (!Engine.QuitRequested) Host.Frame();
+			// What the hosting page receives (statistics), as it arrives.
+			for (; calls < Engine.ExternalCalls.Count; calls++) Console.Error.WriteLine("page: " + Engine.ExternalCalls[calls]);
 		}
 
 		// Unity writes the preferences when the player quits.
@@ -108,15 +111,15 @@ public static class Host {
 		return new Vector3(v.x * Screen.width, v.y * Screen.height, 0);
 	}
 
-	// Points the mouse at the object (a frame), presses the left button (a frame) and releases it (a frame).
+	// Points the mouse at the object (a frame), presses the left button (a frame) and releases it (a frame),
+	// following the object if the camera is still moving.
 	public static void Click(string name) {
-		Vector3 p = ScreenPoint(name);
-		Engine.SetMousePosition(p.x, p.y);
-		Frame();
-		Engine.SetMouseButton(0, true);
-		Frame();
-		Engine.SetMouseButton(0, false);
-		Frame();
+		for (int step = 0; step < 3; step++) {
+			Vector3 p = ScreenPoint(name);
+			Engine.SetMousePosition(p.x, p.y);
+			if (step > 0) Engine.SetMouseButton(0, step == 1);
+			Frame();
+		}
 	}
 
 	// A key down for one frame: Unity's lower-case names ("space", "escape", "f1", "a", "0", "up").
@@ -146,6 +149,8 @@ public static class Host {
 			Renderer r = tm.renderer;
 			if (string.IsNullOrEmpty(tm.text) || r == null || !r.enabled || !r.isVisible || Collapsed(tm.transform)) continue;
 			string text = tm.text.Replace("\n", " / ");
+			Color c = r.sharedMaterial != null ? r.sharedMaterial.color : Color.white;
+			if (c.r == 0 && c.g == 1 && c.b == 0) text += " (green)";
 			GameObject owner = tm.gameObject;
 			Transform p = tm.transform.parent;
 			if (p != null) {
@@ -166,8 +171,8 @@ public static class Host {
 			where = string.Format(CultureInfo.InvariantCulture, "({0:0.0},{1:0.0},{2:0.0})", v.x, v.y, v.z);
 			speed = ((float)player.speed).ToString("0.0", CultureInfo.InvariantCulture);
 		}
-		lines.Add(string.Format(CultureInfo.InvariantCulture, "time={0:0.00}s cursor={1} player={2} speed={3}",
-			Time.time, Screen.lockCursor ? "locked" : "free", where, speed));
+		lines.Add(string.Format(CultureInfo.InvariantCulture, "time={0:0.00}s cursor={1} player={2} speed={3} sound={4}",
+			Time.time, Screen.lockCursor ? "locked" : "free", where, speed, AudioListener.pause ? "off" : "on"));
 		return lines;
 	}
 

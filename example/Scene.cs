@@ -25,10 +25,13 @@ public static partial class SceneBuilder {
 
 		GameObject background = Cube("MenuBackground", null, MenuOrigin + new Vector3(20, 0, 60), new Vector3(200, 120, 1));
 		GameObject menuCube = new GameObject("MenuCube");
-		// Starts at the main menu; Game.Start, once it runs, snaps it to MenuPosReset and eases it back.
+		// Game.Start snaps it to MenuPosReset and eases it to MenuPosMain.
 		menuCube.transform.position = MenuOrigin + new Vector3(0, 0, -20);
 		Camera guiCamera = menuCube.AddComponent<Camera>();
 		guiCamera.depth = 1;
+		// A short depth range keeps its rays exact this far from the origin.
+		guiCamera.nearClipPlane = 1;
+		guiCamera.farClipPlane = 200;
 		menuCube.AddComponent<MenuRotator>().background = background;
 		GUIMouse guiMouse = menuCube.AddComponent<GUIMouse>();
 		GameObject scoreBackground = Cube("ScoreBackground", menuCube.transform, new Vector3(0, 0, 12), new Vector3(16, 6, 0.1f));
@@ -40,8 +43,8 @@ public static partial class SceneBuilder {
 		menu.transform.position = MenuOrigin;
 		Transform m = menu.transform;
 
-		// Built before Game, NameEntryHandler and HighScores so that their Awake (which fills the box)
-		// runs first.
+		// Awake runs in creation order, and Game's Awake fills the name box and sets the radio buttons,
+		// so every widget is made before the Game object. The name box notifies this object.
 		GameObject hsObject = new GameObject("HighScores");
 		hsObject.transform.parent = m;
 		hsObject.transform.localPosition = new Vector3(8.5f, 0, 0);

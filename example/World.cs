@@ -26,8 +26,10 @@ public static partial class SceneBuilder {
 		reset.transform.position = start;
 		reset.transform.rotation = ahead;
 
+		// On layer 2 ("Ignore Raycast"): the crash sweep (a Linecast from last frame's position) and the
+		// escape check (lines through the craft) must not meet the craft's own box.
 		GameObject craft = new GameObject("Player");
-		craft.layer = 8;
+		craft.layer = 2;
 		craft.transform.position = start;
 		craft.transform.rotation = ahead;
 		craft.AddComponent<Rigidbody>();
@@ -55,7 +57,7 @@ public static partial class SceneBuilder {
 		player.speedEffect = trails.AddComponent<SpeedEffectTrails>();
 		player.speedEffect.baseTrail = Empty("Trail", trails.transform, new Vector3(0, 0, 50)).AddComponent<TrailRenderer>();
 
-		// The HUD hangs in front of the craft's camera.
+		// The HUD hangs 10 in front of the craft's camera, within its view (y -5.7..5.7).
 		Transform hud = eye.transform;
 		player.darkBackground = Cube("DarkBackground", hud, new Vector3(0, 0, 12), new Vector3(30, 20, 0.1f));
 		player.darkBackground.renderer.enabled = false;
@@ -64,15 +66,15 @@ public static partial class SceneBuilder {
 		player.speedIndicator = Text("SpeedIndicator", hud, new Vector3(0, -3, 10), "").GetComponent<TextMesh>();
 		Text("Countdown", hud, new Vector3(0, 1.5f, 10), "").AddComponent<Countdown>();
 		Text("LiveRank", hud, new Vector3(0, -1.5f, 10), "").AddComponent<LiveRank>();
-		Text("Ranking", hud, new Vector3(0, -4.5f, 10), "").AddComponent<Ranking>();
-		Text("DeathSpeed", hud, new Vector3(0, -6, 10), "").AddComponent<DeathSpeed>();
-		GameObject achievement = Text("Achievement", hud, new Vector3(0, 3, 10), "");
+		Text("Ranking", hud, new Vector3(0, -4.2f, 10), "").AddComponent<Ranking>();
+		Text("DeathSpeed", hud, new Vector3(0, -5.2f, 10), "").AddComponent<DeathSpeed>();
+		GameObject achievement = Text("Achievement", hud, new Vector3(0, 2.8f, 10), "");
 		achievement.AddComponent<Achievement>().text = achievement.GetComponent<TextMesh>();
-		GameObject meterObject = Empty("Meter", hud, new Vector3(0, 4.5f, 10));
+		GameObject meterObject = Empty("Meter", hud, new Vector3(0, 4.2f, 10));
 		Meter meter = meterObject.AddComponent<Meter>();
 		meter.textMesh = Text("MeterText", meterObject.transform, Vector3.zero, "").GetComponent<TextMesh>();
 		meter.alphaCutoffObject = Cube("MeterBar", meterObject.transform, new Vector3(0, -0.8f, 0), new Vector3(8, 0.4f, 0.1f)).renderer;
-		GameObject disco = Text("DiscoMode", hud, new Vector3(0, 6, 10), "DISCO MODE");
+		GameObject disco = Text("DiscoMode", hud, new Vector3(0, 5.2f, 10), "DISCO MODE");
 		disco.renderer.enabled = false;
 		new GameObject("EasterEggs").AddComponent<EasterEggs>().textDiscoMode = disco.GetComponent<TextMesh>();
 		new GameObject("Mute").AddComponent<Mute>();
