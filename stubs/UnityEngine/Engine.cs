@@ -73,14 +73,7 @@ namespace UnityEngine {
 			frame++;
 			Engine.deltaTime = deltaTime;
 			time += deltaTime;
-			List<MonoBehaviour> scripts = new List<MonoBehaviour>(Live<MonoBehaviour>());
-			foreach (MonoBehaviour mb in scripts) {
-				if (Runs(mb) && !mb.started) {
-					mb.started = true;
-					IEnumerator routine = Callback(mb, "Start") as IEnumerator;
-					if (routine != null) StartRoutine(mb, routine, null);
-				}
-			}
+			List<MonoBehaviour> scripts = Starts();
 			foreach (MonoBehaviour mb in scripts) {
 				if (Runs(mb) && mb.started) Callback(mb, "Update");
 			}
@@ -89,12 +82,25 @@ namespace UnityEngine {
 				if (Object.IsNull(co.owner) || !co.owner.gameObject.active) Finish(co);
 				else if (Ready(co)) Advance(co);
 			}
-			foreach (MonoBehaviour mb in scripts) {
+			// Scripts added during Update start before LateUpdate and the render pass, as in Unity.
+			foreach (MonoBehaviour mb in Starts()) {
 				if (Runs(mb) && mb.started) Callback(mb, "LateUpdate");
 			}
 			Physics.Step();
 			Camera.RenderPass();
 			Input.EndFrame();
+		}
+
+		static List<MonoBehaviour> Starts() {
+			List<MonoBehaviour> scripts = new List<MonoBehaviour>(Live<MonoBehaviour>());
+			foreach (MonoBehaviour mb in scripts) {
+				if (Runs(mb) && !mb.started) {
+					mb.started = true;
+					IEnumerator routine = Callback(mb, "Start") as IEnumerator;
+					if (routine != null) StartRoutine(mb, routine, null);
+				}
+			}
+			return scripts;
 		}
 
 		static bool Runs(MonoBehaviour mb) {
