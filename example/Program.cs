@@ -196,7 +196,8 @@ public static class Host {
 		case "type": Type(rest); break;
 		case "mouse": Engine.SetMousePosition(Num(a[0]), Num(a[1])); break;
 		case "button": Engine.SetMouseButton(int.Parse(a[0]), a[1] == "1"); break;
-		case "axis": Engine.SetAxis(a[0], Num(a[1])); break;
+		// The value is the last word: axis names may hold a space ("Mouse X").
+		case "axis": Engine.SetAxis(rest.Substring(0, rest.LastIndexOf(' ')), Num(a[a.Length - 1])); break;
 		case "page": {
 			string[] p = rest.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 			GameObject g = GameObject.Find(p[0]);

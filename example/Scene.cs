@@ -85,6 +85,7 @@ public static partial class SceneBuilder {
 
 		// Shown only on desktop players and in the editor (J34).
 		GameObject desktopNote = Text("TextDesktopOnly", m, new Vector3(-6, -10.5f, 0), "DESKTOP VERSION");
+		Cube("DesktopOnlyUnderline", desktopNote.transform, new Vector3(0, -0.8f, 0), new Vector3(6, 0.1f, 0.1f));
 		OSDependantDisabler disabler = desktopNote.AddComponent<OSDependantDisabler>();
 		disabler.enableOnWindowsWebPlayer = false;
 		disabler.enableOnOSXWebPlayer = false;

@@ -303,6 +303,8 @@ public static partial class SceneBuilder {
 		GameObject g = new GameObject(name);
 		g.transform.parent = parent;
 		g.transform.localPosition = localPos;
+		// Unrotated against its parent, as a child in a prefab (the craft faces +x, its camera with it).
+		g.transform.localRotation = Quaternion.identity;
 		return g;
 	}
 

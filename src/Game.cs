@@ -301,7 +301,7 @@ public class Game : MonoBehaviour {
 		// firstSpeed is 100, and the fog end distance is 750.
 		while(time >= 0){
 			float lerper = 1-time/3.0f;
-			Countdown.Singleton.countdown = ((int)time+1).ToString();
+			Countdown.Singleton.countdown = Mathf.CeilToInt(time).ToString();
 			if (!Mute.Singleton.Muted){
 				AudioListener.volume = lerper;
 			}
@@ -353,6 +353,7 @@ public class Game : MonoBehaviour {
 		}
 		menu.transform.localScale = menuLocalScale;
 		scoreBackground.renderer.enabled = false;
+		crosshair.enabled = false;
 		Countdown.Singleton.countdown = string.Empty;
 		Screen.lockCursor = false;
 		Screen.showCursor = true;

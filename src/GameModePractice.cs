@@ -100,6 +100,7 @@ public class GameModePractice : GameMode
 	public override void OnGameSetup()
 	{
 		Game.Singleton.firstSpeed = _initialSpeed;
+		desiredSpeed = (float)_initialSpeed;
 	}
 
 	public override void OnGameTick(float timePlayed)

@@ -452,6 +452,7 @@ public class Player : MonoBehaviour {
 
 	void TurnEverythingOff() {
 		darkBackgroundPause.renderer.enabled = false;
+		darkBackground.renderer.enabled = false;
 
 		speedEffect.Disable();
 

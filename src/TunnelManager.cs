@@ -330,7 +330,7 @@ public class TunnelManager : MonoBehaviour
     }
     else
     {
-      linkedTo = null;
+      linkedTo = obj;
     }
 
     var newGO = pool.Instantiate(section, false);

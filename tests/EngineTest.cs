@@ -28,3 +28,16 @@ public abstract class EngineTest : IDisposable {
 		Assert.True(errors == 0, errors + " error(s) logged:\n" + log);
 	}
 }
+
+// Base for job tests: the example's scene, launched as the host launches it; the score server is unreachable
+// unless a test gives one.
+public abstract class GameTest : EngineTest {
+	protected static void Launch(string tracker = "http://127.0.0.1:1/") {
+		SceneBuilder.Build(tracker);
+		Run(1.5f);
+	}
+
+	protected static string Text(string name) {
+		return GameObject.Find(name).GetComponent<TextMesh>().text;
+	}
+}

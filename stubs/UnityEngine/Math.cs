@@ -494,6 +494,7 @@ namespace UnityEngine {
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		// Halves go to the even number, as Unity.
 		public static float Round(float f) { return (float)Math.Round(f); }
+		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
 		internal static float Clamp(float value, float min, float max) {
 			return value < min ? min : value > max ? max : value;
 		}

@@ -288,11 +288,11 @@ namespace UnityEngine {
 			contacts.Clear();
 			contacts.AddRange(now);
 
-			// Ended trigger pairs: the exit goes to each side that is still in the world.
+			// Ended trigger pairs that moved apart; as in Unity, deactivating or destroying a side sends no exit.
 			foreach (Contact k in before) {
-				if (seen.Contains(k) || !k.trigger) continue;
-				if (k.a && live.Contains(k.a)) k.a.gameObject.SendMessage("OnTriggerExit", k.b, SendMessageOptions.DontRequireReceiver);
-				if (k.b && live.Contains(k.b)) k.b.gameObject.SendMessage("OnTriggerExit", k.a, SendMessageOptions.DontRequireReceiver);
+				if (seen.Contains(k) || !k.trigger || !live.Contains(k.a) || !live.Contains(k.b)) continue;
+				if (k.a) k.a.gameObject.SendMessage("OnTriggerExit", k.b, SendMessageOptions.DontRequireReceiver);
+				if (k.b) k.b.gameObject.SendMessage("OnTriggerExit", k.a, SendMessageOptions.DontRequireReceiver);
 			}
 			foreach (Contact k in now) {
 				if (beforeSet.Contains(k)) continue;
