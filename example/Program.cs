@@ -87,12 +87,6 @@ public static class Host {
 	// One frame. Tests keep this fixed step; Program.cs steps with the wall clock.
 	public static Action Frame = () => Engine.Step(1f / 60f);
 
-	// Frames of dt until seconds have passed.
-	public static void Run(float seconds, float dt) {
-		for (float t = 0; t < seconds - dt / 2; t += dt)
-			Engine.Step(dt);
-	}
-
 	// The GUI camera: MenuCube's.
 	public static Camera GuiCamera {
 		get {

@@ -265,14 +265,10 @@ namespace UnityEngine {
 			_floats[propertyName] = value;
 		}
 
-		// Unset properties read as clear black / 0.
+		// Unset properties read as clear black.
 		internal Color GetColor(string propertyName) {
 			Color c;
 			return _colors.TryGetValue(propertyName, out c) ? c : new Color(0f, 0f, 0f, 0f);
-		}
-		internal float GetFloat(string propertyName) {
-			float f;
-			return _floats.TryGetValue(propertyName, out f) ? f : 0f;
 		}
 	}
 

@@ -3,12 +3,6 @@ using System;
 
 namespace UnityEngine {
 	public partial struct Vector2 {
-		public float x, y;
-
-		internal Vector2(float x, float y) {
-			this.x = x;
-			this.y = y;
-		}
 	}
 
 	public partial struct Vector3 {
@@ -72,10 +66,6 @@ namespace UnityEngine {
 		// Approximate, as Unity: equal when the difference is tiny.
 		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
-
-		public override string ToString() {
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
-		}
 	}
 
 	public partial struct Vector4 {
@@ -177,10 +167,6 @@ namespace UnityEngine {
 			Vector3 t = Vector3.Cross(u, v) * 2f;
 			return v + t * q.w + Vector3.Cross(u, t);
 		}
-
-		public override string ToString() {
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
-		}
 	}
 
 	// A 4x4 matrix; mRC is row R, column C. Points are columns: m * (x, y, z, 1).
@@ -208,14 +194,6 @@ namespace UnityEngine {
 					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
 					default: throw new IndexOutOfRangeException("Invalid matrix index.");
 				}
-			}
-		}
-
-		internal static Matrix4x4 identity {
-			get {
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = m.m11 = m.m22 = m.m33 = 1f;
-				return m;
 			}
 		}
 
@@ -355,10 +333,6 @@ namespace UnityEngine {
 			t = Mathf.Clamp01(t);
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
-
-		public override string ToString() {
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
-		}
 	}
 
 	// A rectangle from (x, y) with width and height; setting an edge keeps the opposite edge.
@@ -401,10 +375,6 @@ namespace UnityEngine {
 			get { return _y + _height; }
 			set { _height = value - _y; }
 		}
-
-		public override string ToString() {
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", _x, _y, _width, _height);
-		}
 	}
 
 	// An axis-aligned box.
@@ -418,7 +388,6 @@ namespace UnityEngine {
 
 		public Vector3 center { get { return _center; } }
 		public Vector3 size { get { return _extents * 2f; } }
-		internal Vector3 extents { get { return _extents; } }
 		public Vector3 min { get { return _center - _extents; } }
 		public Vector3 max { get { return _center + _extents; } }
 
@@ -428,21 +397,6 @@ namespace UnityEngine {
 		}
 		internal void Encapsulate(Vector3 point) {
 			SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-		}
-		internal void Encapsulate(Bounds b) {
-			SetMinMax(Vector3.Min(min, b.min), Vector3.Max(max, b.max));
-		}
-		internal bool Contains(Vector3 p) {
-			Vector3 lo = min, hi = max;
-			return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-		}
-		internal bool Intersects(Bounds b) {
-			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
-			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-		}
-
-		public override string ToString() {
-			return "Center: " + _center + ", Extents: " + _extents;
 		}
 	}
 
@@ -455,9 +409,8 @@ namespace UnityEngine {
 			_direction = direction.normalized;
 		}
 
-		internal Vector3 origin { get { return _origin; } set { _origin = value; } }
-		internal Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
-		internal Vector3 GetPoint(float distance) { return _origin + _direction * distance; }
+		internal Vector3 origin { get { return _origin; } }
+		internal Vector3 direction { get { return _direction; } }
 	}
 
 	// The points p with Dot(normal, p) + distance == 0; the normal is kept normalized.
@@ -469,25 +422,17 @@ namespace UnityEngine {
 			_normal = inNormal.normalized;
 			_distance = d;
 		}
-		internal Plane(Vector3 inNormal, Vector3 inPoint) {
-			_normal = inNormal.normalized;
-			_distance = -Vector3.Dot(_normal, inPoint);
-		}
 
-		internal Vector3 normal { get { return _normal; } set { _normal = value; } }
-		internal float distance { get { return _distance; } set { _distance = value; } }
-		internal float GetDistanceToPoint(Vector3 p) { return Vector3.Dot(_normal, p) + _distance; }
+		internal Vector3 normal { get { return _normal; } }
+		internal float distance { get { return _distance; } }
 	}
 
 	public partial struct Mathf {
 		public const float PI = (float)Math.PI;
 		internal const float Deg2Rad = PI / 180f;
-		internal const float Rad2Deg = 180f / PI;
 
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
-		internal static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-		internal static float Abs(float f) { return Math.Abs(f); }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }

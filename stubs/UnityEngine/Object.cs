@@ -41,10 +41,6 @@ namespace UnityEngine {
 			return !IsNull(o);
 		}
 
-		public override string ToString() {
-			return destroyed ? "null" : name + " (" + GetType().FullName + ")";
-		}
-
 		public static void Destroy(Object obj) {
 			if (IsNull(obj)) return;
 			GameObject go = obj as GameObject;
@@ -195,9 +191,6 @@ namespace UnityEngine {
 		internal bool isActive = true;
 		readonly Transform tr;
 
-		public GameObject() : this("New Game Object") {
-		}
-
 		public GameObject(string name) {
 			this.name = name;
 			all.Add(this);
@@ -281,13 +274,6 @@ namespace UnityEngine {
 		public T GetComponent<T>() where T : Component {
 			foreach (Component c in components) {
 				if (c is T) return (T)c;
-			}
-			return null;
-		}
-
-		public Component GetComponent(Type type) {
-			foreach (Component c in components) {
-				if (type.IsInstanceOfType(c)) return c;
 			}
 			return null;
 		}
@@ -394,16 +380,8 @@ namespace UnityEngine {
 			go.SendMessage(methodName, null, options);
 		}
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			go.SendMessage(methodName, value, options);
-		}
-
 		public void BroadcastMessage(string methodName, SendMessageOptions options) {
 			go.BroadcastMessage(methodName, null, options);
-		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			go.BroadcastMessage(methodName, value, options);
 		}
 	}
 

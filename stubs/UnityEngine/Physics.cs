@@ -4,13 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public partial class Collider : Component {
-		bool _enabled = true;
 		bool _isTrigger;
 
-		public bool enabled {
-			get { return _enabled; }
-			set { _enabled = value; }
-		}
 		public bool isTrigger {
 			get { return _isTrigger; }
 			set { _isTrigger = value; }
@@ -60,13 +55,8 @@ namespace UnityEngine {
 	}
 
 	public partial class BoxCollider : Collider {
-		Vector3 _center = new Vector3(0f, 0f, 0f);
 		Vector3 _size = new Vector3(1f, 1f, 1f);
 
-		public Vector3 center {
-			get { return _center; }
-			set { _center = value; }
-		}
 		public Vector3 size {
 			get { return _size; }
 			set { _size = value; }
@@ -74,7 +64,7 @@ namespace UnityEngine {
 
 		internal override OrientedBox GetBox() {
 			OrientedBox b = base.GetBox();
-			b.center = transform.TransformPoint(_center);
+			b.center = transform.position;
 			Vector3 s = Vector3.Scale(_size, transform.lossyScale);
 			b.half = new float[] { Math.Abs(s.x) / 2f, Math.Abs(s.y) / 2f, Math.Abs(s.z) / 2f };
 			return b;
@@ -113,19 +103,14 @@ namespace UnityEngine {
 			_collider = collider;
 		}
 		public Collider collider { get { return _collider; } }
-		public GameObject gameObject { get { return _collider.gameObject; } }
-		public Transform transform { get { return _collider.transform; } }
 	}
 
 	public partial struct RaycastHit {
-		internal Vector3 _point, _normal;
+		internal Vector3 _point;
 		internal float _distance;
 		internal Collider _collider;
 
 		public Vector3 point { get { return _point; } }
-		public Vector3 normal { get { return _normal; } }
-		public float distance { get { return _distance; } }
-		public Collider collider { get { return _collider; } }
 		public Transform transform { get { return _collider != null ? _collider.transform : null; } }
 	}
 
@@ -162,13 +147,11 @@ namespace UnityEngine {
 			bool found = false;
 			foreach (Collider c in Queried()) {
 				float t;
-				Vector3 n;
-				if (RayBox(c.GetBox(), origin, dir, out t, out n) && t <= distance && (!found || t < hitInfo._distance)) {
+				if (RayBox(c.GetBox(), origin, dir, out t) && t <= distance && (!found || t < hitInfo._distance)) {
 					found = true;
 					hitInfo._collider = c;
 					hitInfo._distance = t;
 					hitInfo._point = origin + dir * t;
-					hitInfo._normal = n;
 				}
 			}
 			return found;
@@ -203,17 +186,16 @@ namespace UnityEngine {
 			return Math.Min(a, b) * 32 + Math.Max(a, b);
 		}
 
-		// Colliders that queries see: enabled, on active live objects, not on the "Ignore Raycast" layer.
+		// Colliders that queries see: on active live objects, not on the "Ignore Raycast" layer.
 		static IEnumerable<Collider> Queried() {
 			foreach (Collider c in Engine.Live<Collider>())
-				if (c.enabled && c.gameObject.layer != IgnoreRaycastLayer) yield return c;
+				if (c.gameObject.layer != IgnoreRaycastLayer) yield return c;
 		}
 
 		// Slab test in the box's own frame. A ray starting inside the box does not hit it.
-		static bool RayBox(OrientedBox b, Vector3 origin, Vector3 dir, out float t, out Vector3 normal) {
+		static bool RayBox(OrientedBox b, Vector3 origin, Vector3 dir, out float t) {
 			Vector3 p = origin - b.center;
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-			normal = new Vector3(0f, 0f, 0f);
 			t = 0f;
 			for (int i = 0; i < 3; i++) {
 				float o = Vector3.Dot(p, b.axes[i]), d = Vector3.Dot(dir, b.axes[i]), h = b.half[i];
@@ -223,7 +205,7 @@ namespace UnityEngine {
 				}
 				float t1 = (-h - o) / d, t2 = (h - o) / d;
 				if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-				if (t1 > tmin) { tmin = t1; normal = b.axes[i] * (d > 0f ? -1f : 1f); }
+				if (t1 > tmin) tmin = t1;
 				if (t2 < tmax) tmax = t2;
 				if (tmin > tmax) return false;
 			}
@@ -255,9 +237,7 @@ namespace UnityEngine {
 					t.rotation = Quaternion.AngleAxis(w * dt * 180f / (float)Math.PI, rb.angularVelocity / w) * t.rotation;
 			}
 
-			List<Collider> all = new List<Collider>();
-			foreach (Collider c in Engine.Live<Collider>())
-				if (c.enabled) all.Add(c);
+			List<Collider> all = new List<Collider>(Engine.Live<Collider>());
 			HashSet<Collider> live = new HashSet<Collider>(all, ReferenceEqualityComparer.Instance);
 			List<Rigidbody> owners = new List<Rigidbody>();
 			List<OrientedBox> boxes = new List<OrientedBox>();
