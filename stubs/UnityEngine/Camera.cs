@@ -5,46 +5,26 @@ using System.Linq;
 
 namespace UnityEngine {
 	public partial class Camera : Behaviour {
-		float _fieldOfView = 60f;
-		float _nearClipPlane = 0.3f;
-		float _farClipPlane = 1000f;
-		float _depth;
-		Rect _rect = new Rect(0f, 0f, 1f, 1f);
 		[NonSerialized] bool _customProjection;
 		[NonSerialized] Matrix4x4 _projection;
 
-		public float fieldOfView {
-			get { return _fieldOfView; }
-			set { _fieldOfView = value; }
-		}
-		public float nearClipPlane {
-			get { return _nearClipPlane; }
-			set { _nearClipPlane = value; }
-		}
-		public float farClipPlane {
-			get { return _farClipPlane; }
-			set { _farClipPlane = value; }
-		}
-		public float depth {
-			get { return _depth; }
-			set { _depth = value; }
-		}
-		public Rect rect {
-			get { return _rect; }
-			set { _rect = value; }
-		}
+		public float fieldOfView { get; set; } = 60f;
+		public float nearClipPlane { get; set; } = 0.3f;
+		public float farClipPlane { get; set; } = 1000f;
+		public float depth { get; set; }
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		// Width over height of the camera's part of the screen.
 		public float aspect {
 			get {
-				float w = Screen.width * _rect.width, h = Screen.height * _rect.height;
+				float w = Screen.width * rect.width, h = Screen.height * rect.height;
 				return w > 0f && h > 0f ? w / h : (float)Screen.width / Screen.height;
 			}
 		}
 
 		// Once set, the matrix is kept until ResetProjectionMatrix; otherwise it follows the fields.
 		public Matrix4x4 projectionMatrix {
-			get { return _customProjection ? _projection : Matrix4x4.Perspective(_fieldOfView, aspect, _nearClipPlane, _farClipPlane); }
+			get { return _customProjection ? _projection : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); }
 			set {
 				_projection = value;
 				_customProjection = true;
@@ -65,9 +45,9 @@ namespace UnityEngine {
 
 		// Pixel position on the screen (z ignored) to a ray from the near plane through that point.
 		public Ray ScreenPointToRay(Vector3 position) {
-			float w = Math.Max(Screen.width * _rect.width, 1e-6f), h = Math.Max(Screen.height * _rect.height, 1e-6f);
-			float x = (position.x - Screen.width * _rect.x) / w * 2f - 1f;
-			float y = (position.y - Screen.height * _rect.y) / h * 2f - 1f;
+			float w = Math.Max(Screen.width * rect.width, 1e-6f), h = Math.Max(Screen.height * rect.height, 1e-6f);
+			float x = (position.x - Screen.width * rect.x) / w * 2f - 1f;
+			float y = (position.y - Screen.height * rect.y) / h * 2f - 1f;
 			Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
 			Vector3 a = Project(inv, new Vector3(x, y, -1f)), b = Project(inv, new Vector3(x, y, 1f));
 			return new Ray(a, (b - a).normalized);
@@ -113,10 +93,10 @@ namespace UnityEngine {
 					Renderer r = c as Renderer;
 					if (r != null) r.isVisible = false;
 				}
-			List<Camera> cameras = Engine.Live<Camera>().Where(c => c.enabled).OrderBy(c => c._depth).ToList();
+			List<Camera> cameras = Engine.Live<Camera>().Where(c => c.enabled).OrderBy(c => c.depth).ToList();
 			try {
 				foreach (Camera cam in cameras) {
-					if (!cam || !cam.enabled || !cam.gameObject.active || cam._rect.width <= 0f || cam._rect.height <= 0f) continue;
+					if (!cam || !cam.enabled || !cam.gameObject.active || cam.rect.width <= 0f || cam.rect.height <= 0f) continue;
 					current = cam;
 					Plane[] planes = GeometryUtility.CalculateFrustumPlanes(cam);
 					foreach (Renderer r in Engine.Live<Renderer>().ToList()) {
