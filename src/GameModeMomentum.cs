@@ -20,6 +20,7 @@ public class GameModeMomentum : GameMode
 	public override void OnGameSetup()
 	{
 		Game.Singleton.firstSpeed = 20;
+		fuel = 100;
 	}
 	
 	public override void OnGameTick(float timePlayed)

@@ -72,9 +72,7 @@ public class Meter : MonoBehaviour {
 	}
 	
 	private void UpdateText(){
-		// Uses the animated value at the moment it is called, so it can show a number short of the
-		// target.
-		textMesh.text = Text + " (" + (int)_current + "/" + (int)_max + ")";
+		textMesh.text = Text + " (" + (int)_desired + "/" + (int)_max + ")";
 	}
 	
 

@@ -102,6 +102,11 @@ public class ModeJobsTests : GameTest {
 		fuel = int.Parse(Text("LiveRank"));
 		Assert.True(HitOrb());
 		Assert.InRange(int.Parse(Text("LiveRank")) - fuel, 9, 10);
+		Host.Key("p");
+		Host.Key("x");
+		Go();
+		Engine.Step(0.05f);
+		Assert.Equal("99", Text("LiveRank"));
 	}
 
 	[Fact]
@@ -115,7 +120,7 @@ public class ModeJobsTests : GameTest {
 		Assert.True(Until(() => P.ControlsEnabled, 5));
 		for (int i = 1; i < 5; i++) {
 			Assert.True(HitOrb());
-			Assert.Equal(i, Meter.Singleton.Current);
+			Assert.Equal("PHASE 1: COLLECT THE ORBS (" + i + "/5)", Text("MeterText"));
 		}
 		Assert.True(HitOrb());
 		Assert.StartsWith("PHASE 2: FIND THE PORTAL!", Text("MeterText"));
