@@ -4,22 +4,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public partial class Renderer : Component {
-		bool _enabled = true;
 		Material[] _materials = new Material[0];
 		// The materials this renderer copied for itself (Renderer.material / materials).
 		[NonSerialized] List<Material> _own;
-		[NonSerialized] bool _isVisible;
 
-		public bool enabled {
-			get { return _enabled; }
-			set { _enabled = value; }
-		}
+		public bool enabled { get; set; } = true;
 
 		// Whether a camera saw it in the last render pass.
-		public bool isVisible {
-			get { return _isVisible; }
-			internal set { _isVisible = value; }
-		}
+		[field: NonSerialized] public bool isVisible { get; internal set; }
 
 		// The first material, made this renderer's own copy on first use (as Unity).
 		public Material material {
@@ -273,44 +265,27 @@ namespace UnityEngine {
 	}
 
 	public partial class TextMesh : Component {
-		string _text = "";
-
-		public string text {
-			get { return _text; }
-			set { _text = value; }
-		}
+		public string text { get; set; } = "";
 	}
 
 	// Play/Pause/Stop and the settings are kept; no sound is made. Play after Pause resumes from time.
 	public partial class AudioSource : Behaviour {
-		AudioClip _clip;
-		float _volume = 1f, _pitch = 1f;
-		[NonSerialized] float _time;
-		[NonSerialized] bool _isPlaying;
+		float _volume = 1f;
 
-		public AudioClip clip {
-			get { return _clip; }
-			set { _clip = value; }
-		}
+		public AudioClip clip { get; set; }
 		public float volume {
 			get { return _volume; }
 			set { _volume = Mathf.Clamp01(value); }
 		}
-		public float pitch {
-			get { return _pitch; }
-			set { _pitch = value; }
-		}
-		public float time {
-			get { return _time; }
-			set { _time = value; }
-		}
-		public bool isPlaying { get { return _isPlaying; } }
+		public float pitch { get; set; } = 1f;
+		[field: NonSerialized] public float time { get; set; }
+		[field: NonSerialized] public bool isPlaying { get; private set; }
 
-		public void Play() { _isPlaying = true; }
-		public void Pause() { _isPlaying = false; }
+		public void Play() { isPlaying = true; }
+		public void Pause() { isPlaying = false; }
 		public void Stop() {
-			_isPlaying = false;
-			_time = 0f;
+			isPlaying = false;
+			time = 0f;
 		}
 	}
 

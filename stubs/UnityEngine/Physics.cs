@@ -4,12 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public partial class Collider : Component {
-		bool _isTrigger;
-
-		public bool isTrigger {
-			get { return _isTrigger; }
-			set { _isTrigger = value; }
-		}
+		public bool isTrigger { get; set; }
 
 		// The collider as a world-space oriented box.
 		internal virtual OrientedBox GetBox() {
@@ -55,17 +50,12 @@ namespace UnityEngine {
 	}
 
 	public partial class BoxCollider : Collider {
-		Vector3 _size = new Vector3(1f, 1f, 1f);
-
-		public Vector3 size {
-			get { return _size; }
-			set { _size = value; }
-		}
+		public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
 
 		internal override OrientedBox GetBox() {
 			OrientedBox b = base.GetBox();
 			b.center = transform.position;
-			Vector3 s = Vector3.Scale(_size, transform.lossyScale);
+			Vector3 s = Vector3.Scale(size, transform.lossyScale);
 			b.half = new float[] { Math.Abs(s.x) / 2f, Math.Abs(s.y) / 2f, Math.Abs(s.z) / 2f };
 			return b;
 		}
@@ -83,17 +73,8 @@ namespace UnityEngine {
 	}
 
 	public partial class Rigidbody : Component {
-		[NonSerialized] Vector3 _velocity;
-		[NonSerialized] Vector3 _angularVelocity;
-
-		public Vector3 velocity {
-			get { return _velocity; }
-			set { _velocity = value; }
-		}
-		public Vector3 angularVelocity {
-			get { return _angularVelocity; }
-			set { _angularVelocity = value; }
-		}
+		[field: NonSerialized] public Vector3 velocity { get; set; }
+		[field: NonSerialized] public Vector3 angularVelocity { get; set; }
 	}
 
 	public partial class Collision {
