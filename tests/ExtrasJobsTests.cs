@@ -21,7 +21,7 @@ public class ExtrasJobsTests : GameTest {
 			Engine.Step(0.1f);
 		}
 		Assert.Equal(51, checks);
-		Assert.True(Until(() => Text("TextHighScoresError") == "COULD NOT CONNECT", 2));
+		Jobs.Until(() => Text("TextHighScoresError") == "COULD NOT CONNECT");
 		Assert.Equal("", Text("Name0"));
 		Game.Singleton.SaveScore(new securefloat(400));
 		Run(0.2f);

@@ -56,7 +56,7 @@ public class ModeJobsTests : GameTest {
 			Run(1f, 0.05f);
 			Assert.Equal("ACE", Text("Name0"));
 			WWW list = new WWW("http://127.0.0.1:" + port + "/?action=list&mode=1-100&sort=DESC");
-			Assert.True(Until(() => list.isDone, 2));
+			Jobs.Until(() => list.isDone);
 			Assert.EndsWith("\nACE," + final + "\n", list.text);
 		} finally {
 			server.Stop();

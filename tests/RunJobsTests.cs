@@ -144,7 +144,10 @@ public class RunJobsTests : RunTest {
 		// A player who has reached 500 starts there; its intro outlasts 8 s.
 		PlayerPrefs.SetInt("1-FastestSpeed", 500);
 		PlayerPrefs.SetInt("1-InitialSpeed", 500);
-		Go(url);
+		Launch(url);
+		Jobs.Until(() => Text("Name1") != "");
+		Host.Type("PILOT");
+		Host.Click("ButtonGo");
 		Run(10.5f, 0.1f);
 		Assert.Equal("", Shown("LiveRank"));
 		Run(1.5f, 0.1f);
