@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -96,11 +97,15 @@ public class HighScoreJobsTests : GameTest {
 }
 
 static class Jobs {
-	// Frames until done (a reply from a server comes in real time).
+	// Frames until done, game time following real time (a reply from a server comes in real time).
 	public static void Until(Func<bool> done) {
-		for (int i = 0; i < 300 && !done(); i++) {
+		Stopwatch clock = Stopwatch.StartNew();
+		double last = 0;
+		while (clock.Elapsed.TotalSeconds < 20 && !done()) {
 			Thread.Sleep(10);
-			Engine.Step(0.02f);
+			double now = clock.Elapsed.TotalSeconds;
+			Engine.Step((float)(now - last));
+			last = now;
 		}
 		Assert.True(done());
 	}

@@ -53,8 +53,7 @@ public class ModeJobsTests : GameTest {
 			Assert.Equal("FINAL SPEED : " + final, P.speedIndicator.text);
 			Assert.Equal("FINAL RANK : 1", Text("LiveRank"));
 			Assert.Equal(200, PlayerPrefs.GetInt("1-FastestSpeed"));
-			Run(1f, 0.05f);
-			Assert.Equal("ACE", Text("Name0"));
+			Jobs.Until(() => Text("Name0") == "ACE");
 			WWW list = new WWW("http://127.0.0.1:" + port + "/?action=list&mode=1-100&sort=DESC");
 			Jobs.Until(() => list.isDone);
 			Assert.EndsWith("\nACE," + final + "\n", list.text);
