@@ -205,6 +205,10 @@ public class GameModePortalHopper : GameMode
 		if (with.name == "Orb")
 		{
 			ObjectPool.Singleton.Destroy(with);
+			foreach (List<GameObject> itemList in perTunnelItems.Values)
+			{
+				itemList.Remove(with);
+			}
 
 			phaseCurrent ++;
 			SetPhaseProgress();

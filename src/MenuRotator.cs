@@ -16,10 +16,8 @@ public class MenuRotator : MonoBehaviour {
     private float timeMove;
     private Quaternion defaultBackgroundRotation;
 
-    private void Start() {
-        defaultBackgroundRotation = background.transform.rotation;
-    }
     private void Awake() {
+        defaultBackgroundRotation = background.transform.rotation;
         // Stays idle until MessageSetDestination enables it.
         this.enabled = false;
     }

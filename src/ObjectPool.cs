@@ -114,6 +114,7 @@ public class ObjectPool : MonoBehaviour
 	{
 		foreach (ObjectPoolType type in types.Values)
 		{
+			Used -= type.used.RemoveAll(obj => obj == null);
 			while (type.used.Count > 0)
 			{
 				Destroy(type.used[type.used.Count - 1]);
@@ -157,8 +158,8 @@ public class ObjectPool : MonoBehaviour
 			{
 				Vector3 tMin = mf.transform.TransformPoint(mf.mesh.bounds.min);
 				Vector3 tMax = mf.transform.TransformPoint(mf.mesh.bounds.max);
-				min = Vector3.Min(min, tMin);
-				max = Vector3.Max(max, tMax);
+				min = mf == objs[0] ? tMin : Vector3.Min(min, tMin);
+				max = mf == objs[0] ? tMax : Vector3.Max(max, tMax);
 			}
 			sizes.Add(obj.name, max - min);
 		}

@@ -402,6 +402,8 @@ public class Player : MonoBehaviour {
 				}
 				glowEffect.glowTint = Color.Lerp(Color.black, glowColour, glowRatio);
 				if (!glowEffect.enabled) glowEffect.enabled = true;
+			} else {
+				newGlow = true;
 			}
 
 			if (glowEffect.enabled && newGlow) {

@@ -16,7 +16,6 @@ public class Portal : MonoBehaviour {
     private Quaternion _rotation;
     private Vector3 _exitPosition = Vector3.zero;
     private bool _visible;
-    private Material[] matsEmpty = new Material[0];
     private Material[] matsDepthMask;
 	
     public void Awake() {
@@ -104,13 +103,14 @@ public class Portal : MonoBehaviour {
             Component[] cs = _entrance.GetComponentsInChildren<PortalEntrance>();
             foreach (PortalEntrance child in cs) {
                 if (child.gameObject.renderer != null) {
-                    child.gameObject.renderer.materials = matsEmpty;
+                    child.gameObject.renderer.materials = child.originalMaterials;
                 }
                 child.gameObject.tag = child.originalTag;
                 child.gameObject.layer = child.originalLayer;
                 Destroy(child);
             }
-            _pEntrance.enabled = false;
+            if (_pEntrance)
+                _pEntrance.enabled = false;
         }
         _entrance = null;
     }
@@ -172,7 +172,8 @@ public class Portal : MonoBehaviour {
                     GeometryUtility.CalculateFrustumPlanes(_viewer),
                     _entrance.renderer.bounds)) {
                 Visible = false;
-                _pEntrance.visible = false;
+                if (_pEntrance)
+                    _pEntrance.visible = false;
                 return;
             }
 

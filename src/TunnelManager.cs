@@ -206,7 +206,7 @@ public class TunnelManager : MonoBehaviour
 
     // Change theme entirely.
     int chance = UnityEngine.Random.Range(0, 100);
-    if (chance <= themes[themeID].percentChangeOfExiting)
+    if (chance < themes[themeID].percentChangeOfExiting)
     {
       // Range excludes its upper bound, and skipping past themeID makes every other theme equally
       // likely. With 4 themes and themeID 1, 0 stays 0, 1 becomes 2 and 2 becomes 3.
@@ -609,7 +609,7 @@ public class TunnelManager : MonoBehaviour
       {
         // The upper bound is exclusive, which leaves room for the step past the reverser.
         int rand = UnityEngine.Random.Range(0, endPoints.Count-1);
-        if(endPoints[rand].gameObject == this.reverser)
+        if(endPoints[rand].gameObject == this.reverser && endPoints.Count > 1)
         {
           rand++;
         }

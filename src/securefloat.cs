@@ -86,10 +86,11 @@ public class securefloat {
 		return Comparison(f1,f2) > 0;
 	}
 	public static bool operator ==(securefloat f1, securefloat f2) {
+		if ((object)f1 == null || (object)f2 == null) return (object)f1 == (object)f2;
 		return Comparison(f1,f2) == 0;
 	}
 	public static bool operator !=(securefloat f1, securefloat f2) {
-		return Comparison(f1,f2) != 0 ? true : false;
+		return !(f1 == f2);
 	}
 	public static bool operator <=(securefloat f1, securefloat f2) {
 		return Comparison(f1,f2) <= 0;

@@ -74,14 +74,14 @@ public class secureint {
 	}
 	
 	/// <summary>
-	/// Sum and difference produce a securefloat, not a secureint.
+	/// Sum and difference are new secureints, hashed under the current session ID.
 	/// </summary>
-	public static securefloat operator +(secureint f1, secureint f2){
-		return new securefloat(f1.realValue + f2.realValue);
+	public static secureint operator +(secureint f1, secureint f2){
+		return new secureint(f1.realValue + f2.realValue);
 	}
 	
-	public static securefloat operator -(secureint f1, secureint f2){
-		return new securefloat(f1.realValue - f2.realValue);
+	public static secureint operator -(secureint f1, secureint f2){
+		return new secureint(f1.realValue - f2.realValue);
 	}
 	
 	public static bool operator <(secureint f1, secureint f2){
@@ -93,11 +93,12 @@ public class secureint {
 	}
 	
 	public static bool operator ==(secureint f1, secureint f2){
+		if ((object)f1 == null || (object)f2 == null) return (object)f1 == (object)f2;
 		return Comparison(f1, f2) == 0;
 	}
 	
 	public static bool operator !=(secureint f1, secureint f2){
-		return Comparison(f1, f2) !=0;
+		return !(f1 == f2);
 	}
 	
 	public static bool operator <=(secureint f1, secureint f2){

@@ -117,10 +117,18 @@ public class ModeJobsTests : GameTest {
 		Host.Click("ButtonGo");
 		Assert.Equal("PHASE 1: COLLECT THE ORBS (0/5)", Text("MeterText"));
 		Assert.True(Until(() => P.ControlsEnabled, 5));
+		GameObject taken = GameObject.Find("Orb");
 		for (int i = 1; i < 5; i++) {
 			Assert.True(HitOrb());
 			Assert.Equal("PHASE 1: COLLECT THE ORBS (" + i + "/5)", Text("MeterText"));
 		}
+		// A taken orb leaves its section: reused for a new one, it outlives the sections unloaded.
+		GameMode hopper = GameModes.Singleton.current;
+		GameObject section = new GameObject("Section");
+		section.transform.position = P.transform.position;
+		for (int i = 0; i < 50 && !taken.active; i++) hopper.OnGenerateTunnel(section);
+		foreach (GameObject s in TunnelManager.Singleton.tree.nodes.Keys) hopper.OnUnloadTunnel(s);
+		Assert.True(taken.active);
 		Assert.True(HitOrb());
 		Assert.StartsWith("PHASE 2: FIND THE PORTAL!", Text("MeterText"));
 	}

@@ -92,6 +92,10 @@ public class RulesTests : EngineTest {
 
 		// The inactive prefab's child box spans x 0..2, y -2..2, z -3..3.
 		Assert.Equal(new Vector3(2, 4, 6), pool.Size(prefab));
+		// Away from the origin, the box alone is measured.
+		prefab.name = "FarBlock";
+		body.transform.localPosition = new Vector3(10, 10, 10);
+		Assert.Equal(new Vector3(2, 4, 6), pool.Size(prefab));
 	}
 
 	[Fact]

@@ -111,6 +111,14 @@ public class RunJobsTests : RunTest {
 		Assert.True(TM.reverser.transform.position == new Vector3(400, 0, 0));
 		Assert.True(TM.reverser.transform.right == -Vector3.right);
 		Assert.Contains(TM.reverser.GetComponent<EndPoint>(), TM.endPoints);
+		// With only the reverser open and too few sections, the top-up builds behind from it.
+		EndPoint back = TM.reverser.GetComponent<EndPoint>();
+		back.sectionLink = null;
+		TM.tree = new TreeList();
+		TM.tree.Add(second);
+		TM.endPoints = new List<EndPoint> { back };
+		Run(0.3f, 0.05f);
+		Assert.True(back.sectionLink);
 	}
 
 	[Fact]
@@ -123,6 +131,7 @@ public class RunJobsTests : RunTest {
 		Host.Click("ButtonGo");
 		Portal portal = Object.FindObjectsOfType(typeof(Portal)).Cast<Portal>().Single(p => p.EntrancePosition == new Vector3(400, 0, 0));
 		Vector3 exit = portal.ExitPosition;
+		GameObject entrance = portal._entrance;
 		for (int i = 0; i < 150 && P.transform.position.x < 395; i++) {
 			Engine.Step(0.05f);
 			Assert.True(portal._camera.enabled);
@@ -130,6 +139,10 @@ public class RunJobsTests : RunTest {
 		Run(0.2f, 0.05f);
 		Assert.True(Near(P.transform.position, exit, 60));
 		Assert.False(portal._camera.enabled);
+		// Pruned behind the craft, the entrance gets its own material back.
+		for (int i = 0; i < 100 && entrance.active; i++) Engine.Step(0.05f);
+		Assert.False(entrance.active);
+		Assert.Single(entrance.renderer.sharedMaterials);
 	}
 
 	[Fact]
