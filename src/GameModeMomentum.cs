@@ -64,10 +64,10 @@ public class GameModeMomentum : GameMode
 		int n = Random.Range(0,3);
 		for (int i=0; i<n; i++) {
 			Vector3 pos = section.transform.position + Random.insideUnitSphere * 100;
-			GameObject tur = ObjectPool.Singleton.Instantiate(prefabOrb, pos, Quaternion.identity, true);
+			GameObject orb = ObjectPool.Singleton.Instantiate(prefabOrb, pos, Quaternion.identity, true);
 			// The name must match the check in OnCollision, or collected orbs are never recognised
 			// as fuel.
-			tur.name = "Orb";
+			orb.name = "Orb";
 		}
 	}
 	

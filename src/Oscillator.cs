@@ -17,14 +17,14 @@ public class Oscillator : MonoBehaviour {
 		// a is the phase from 0 to 1 over time seconds. x follows a sine; y follows the same sine
 		// when axes are synced, otherwise a cosine.
 		float a = ((Time.time - timeStart) % time) / time; //0 to 1
-		float cos = Mathf.Sin(a*Mathf.PI*2);
+		float sin = Mathf.Sin(a*Mathf.PI*2);
 		float x;
 		float y;
 		if (syncAxis){
-			x = cos*rangeX;
-			y = cos*rangeY;
+			x = sin*rangeX;
+			y = sin*rangeY;
 		}else{
-			x = cos*rangeX;
+			x = sin*rangeX;
 			y = Mathf.Cos(a*Mathf.PI*2)*rangeY;
 		}
 		Vector3 p = transform.localPosition;

@@ -191,16 +191,16 @@ public class Player : MonoBehaviour {
 			float yaw;
 			float pitch;
 			if (mouseMode == 0) {
-				yaw = invertY * sensitivityY * (Input.GetAxis("Mouse Y") + Input.GetAxis("Vertical")); 
-				pitch = sensitivityX * (Input.GetAxis("Mouse X") + Input.GetAxis("Horizontal"));
+				pitch = invertY * sensitivityY * (Input.GetAxis("Mouse Y") + Input.GetAxis("Vertical")); 
+				yaw = sensitivityX * (Input.GetAxis("Mouse X") + Input.GetAxis("Horizontal"));
 			} else {
 				Vector3 pos = Input.mousePosition;
 				pos.x = pos.x / Screen.width - 0.5f;
 				pos.y = pos.y / Screen.height - 0.5f;
 				// The cursor offset from centre is -0.5..0.5, so turning runs up to 2 degrees per
 				// frame at the screen edge.
-				yaw = pos.y * 4;
-				pitch = pos.x * 4;
+				pitch = pos.y * 4;
+				yaw = pos.x * 4;
 			}
 			float roll = Input.GetAxis("Roll") + Input.GetAxis("Mouse ScrollWheel") * 100.0f;
 
@@ -227,7 +227,7 @@ public class Player : MonoBehaviour {
 				barrelRollTime -= Time.deltaTime;
 			}
 
-			Quaternion rotation = Quaternion.Euler(-yaw, pitch, -roll);
+			Quaternion rotation = Quaternion.Euler(-pitch, yaw, -roll);
 			transform.rotation = transform.rotation * rotation;
 
 			// The booms fire when speed crosses a multiple of 100, for example 198 to 203. The

@@ -202,7 +202,7 @@ public class TunnelManager : MonoBehaviour
       return;
     }
 
-    int oldTheme = themeID;
+    int newTheme = themeID;
 
     // Change theme entirely.
     int chance = UnityEngine.Random.Range(0, 100);
@@ -210,15 +210,15 @@ public class TunnelManager : MonoBehaviour
     {
       // Range excludes its upper bound, and skipping past themeID makes every other theme equally
       // likely. With 4 themes and themeID 1, 0 stays 0, 1 becomes 2 and 2 becomes 3.
-      oldTheme = UnityEngine.Random.Range(0, themes.Length-1);
-      if  (oldTheme >= themeID)
+      newTheme = UnityEngine.Random.Range(0, themes.Length-1);
+      if  (newTheme >= themeID)
       {
-        oldTheme++;
+        newTheme++;
       }
     }
 
     // Special transitions between different themes.
-    if (oldTheme != themeID)
+    if (newTheme != themeID)
     {
       // The exit gateway uses the old theme and the entry gateway uses the new one. Each returned
       // endpoint is passed on, so the next piece attaches to the gateway just placed.
@@ -228,7 +228,7 @@ public class TunnelManager : MonoBehaviour
         forEndPoint = GenerateTunnel(forEndPoint, themeID, exit);
       }
 
-      themeID = oldTheme;
+      themeID = newTheme;
 
       if (themes[themeID].gatewayEntry != null)
       {
