@@ -85,7 +85,7 @@ public class Game : MonoBehaviour {
 		Player.Singleton.invertY = PlayerPrefs.GetFloat("InvertY", Player.Singleton.invertY);
 		Player.Singleton.mouseMode = PlayerPrefs.GetInt("MouseMode", Player.Singleton.mouseMode);
 		// Saved as an int, so any fraction of the speed is dropped.
-		initialSpeed = (securefloat)PlayerPrefs.GetInt("InitialSpeed", (int)initialSpeed);
+		initialSpeed = PlayerPrefs.GetInt("InitialSpeed", (int)initialSpeed);
 		imageEffects = PlayerPrefs.GetInt("ImageFX", imageEffects);
 		// Defaults to 4 when nothing is saved, not the inspector value.
 		quality = PlayerPrefs.GetInt("Quality", 4);
@@ -287,7 +287,7 @@ public class Game : MonoBehaviour {
 		PlayerPrefs.SetString("PlayerName", playerName.Text);
 		PlayerPrefs.Save();
 		// Goes through int, so a fractional firstSpeed is truncated.
-		initialSpeed = (securefloat)(int)firstSpeed;
+		initialSpeed = (int)firstSpeed;
 		TunnelManager.Singleton.StartTunnels();
 		// Saved so ResetGame can restore the menu after it is shrunk to zero.
 		menuLocalScale = menu.transform.localScale;
@@ -314,7 +314,7 @@ public class Game : MonoBehaviour {
 		}
 		// The last step can stop short of lerper 1, so the target speed is set exactly.
 		Player.Singleton.destSpeed = (float)firstSpeed;
-		Player.Singleton.speed = (securefloat)(float)firstSpeed;
+		Player.Singleton.speed = (float)firstSpeed;
 		Player.Singleton.speedIndicator.renderer.enabled = true;
 		Player.Singleton.ControlsEnabled = true;
 		Countdown.Singleton.countdown = "GO";

@@ -184,7 +184,7 @@ public class GameModePortalHopper : GameMode
 
 	public override void OnGameSetup()
 	{
-		_sfTargetSpeed = (securefloat)_initialSpeed;
+		_sfTargetSpeed = _initialSpeed;
 		Game.Singleton.firstSpeed = _sfTargetSpeed;
 
 		phaseNumber = 0;
@@ -196,7 +196,7 @@ public class GameModePortalHopper : GameMode
 	{
 		if (_sfTargetSpeed != Player.Singleton.speed)
 		{
-			Player.Singleton.speed = (securefloat)Mathf.MoveTowards((float)Player.Singleton.speed, (float)_sfTargetSpeed, 10f * Time.deltaTime);
+			Player.Singleton.speed = Mathf.MoveTowards((float)Player.Singleton.speed, (float)_sfTargetSpeed, 10f * Time.deltaTime);
 		}
 	}
 
@@ -213,7 +213,7 @@ public class GameModePortalHopper : GameMode
 			phaseCurrent ++;
 			SetPhaseProgress();
 
-			_sfTargetSpeed += (securefloat)10;
+			_sfTargetSpeed += 10;
 
 			return true;
 		}

@@ -13,9 +13,9 @@ public class GameModePractice : GameMode
 	public void ButtonStartSpeedDown()
 	{
 		_initialSpeed.Add(-100f);
-		if (_initialSpeed < (securefloat)100)
+		if (_initialSpeed < 100)
 		{
-			_initialSpeed = (securefloat)100;
+			_initialSpeed = 100;
 		}
 
 		SetInitialSpeed();
@@ -24,9 +24,9 @@ public class GameModePractice : GameMode
 	public void ButtonStartSpeedUp()
 	{
 		_initialSpeed.Add(100f);
-		if (_initialSpeed > (securefloat)1400)
+		if (_initialSpeed > 1400)
 		{
-			_initialSpeed -= (securefloat)100;
+			_initialSpeed -= 100;
 		}
 
 		SetInitialSpeed();
@@ -36,17 +36,17 @@ public class GameModePractice : GameMode
 	{
 		if (((int)_initialSpeed % 100) != 0)
 		{
-			_initialSpeed = (securefloat)((int)_initialSpeed - ((int)_initialSpeed % 100));
+			_initialSpeed = (int)_initialSpeed - ((int)_initialSpeed % 100);
 		}
 
-		if (_initialSpeed > (securefloat)1400)
+		if (_initialSpeed > 1400)
 		{
-			_initialSpeed = (securefloat)1400;
+			_initialSpeed = 1400;
 		}
 
-		if (_initialSpeed < (securefloat)100)
+		if (_initialSpeed < 100)
 		{
-			_initialSpeed = (securefloat)100;
+			_initialSpeed = 100;
 		}
 
 		textInitialSpeed.text = ((int)_initialSpeed).ToString();
@@ -89,7 +89,7 @@ public class GameModePractice : GameMode
 
 	public override void OnStartup()
 	{
-		_initialSpeed = (securefloat)PlayerPrefs.GetInt(prefix + "-InitialSpeed", (int)_initialSpeed);
+		_initialSpeed = PlayerPrefs.GetInt(prefix + "-InitialSpeed", (int)_initialSpeed);
 		desiredSpeed = (float)_initialSpeed;
 		accelerate = (PlayerPrefs.GetInt(prefix + "-Accelerate", 1) == 1);
 
@@ -107,11 +107,11 @@ public class GameModePractice : GameMode
 	{
 		if (accelerate)
 		{
-			Player.Singleton.speed = (securefloat)(Player.Singleton.speedScaler.Evaluate(timePlayed / 500.0f + Player.Singleton.speedCurveOffset) * Player.Singleton.maxSpeed);
+			Player.Singleton.speed = Player.Singleton.speedScaler.Evaluate(timePlayed / 500.0f + Player.Singleton.speedCurveOffset) * Player.Singleton.maxSpeed;
 		}
 		else
 		{
-			Player.Singleton.speed = (securefloat)Mathf.MoveTowards((float)Player.Singleton.speed, (float)desiredSpeed, 200f * Time.deltaTime);
+			Player.Singleton.speed = Mathf.MoveTowards((float)Player.Singleton.speed, desiredSpeed, 200f * Time.deltaTime);
 
 			if (Input.GetMouseButton(0))
 			{

@@ -148,7 +148,7 @@ public class HighScores : MonoBehaviour
 			{
 				if (scores[i].name == myName)
 				{
-					if (score1 <= (securefloat)scores[i].scoreAsInt)
+					if (score1 <= scores[i].scoreAsInt)
 					{
 						canAdd = false;
 					}
@@ -164,7 +164,7 @@ public class HighScores : MonoBehaviour
 			{
 				for (int i = 0; i < scores.Count; i ++)
 				{
-					if (score1 > (securefloat)scores[i].scoreAsInt)
+					if (score1 > scores[i].scoreAsInt)
 					{
 						newScore.position = i;
 						scores.Insert(i, newScore);

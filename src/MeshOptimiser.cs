@@ -23,7 +23,7 @@ public class MeshOptimiser
 
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				numVertices += combine.mesh.vertexCount;
 				if (generateStrips)
@@ -60,7 +60,7 @@ public class MeshOptimiser
 		{
 			foreach (var combine in combines)
 			{
-				if ((bool)combine.mesh)
+				if (combine.mesh)
 				{
 					numIndices += combine.mesh.GetTriangles(combine.subMeshIndex).Length;
 				}
@@ -82,7 +82,7 @@ public class MeshOptimiser
 		int offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				Copy(combine.mesh.vertexCount, combine.mesh.vertices, verticesVec3Array, ref offset, combine.transform);
 			}
@@ -91,7 +91,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				// The inverse transpose keeps normals perpendicular to surfaces under non-uniform
 				// scale.
@@ -104,7 +104,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				Matrix4x4 invTranspose = combine.transform;
 				invTranspose = invTranspose.inverse.transpose;
@@ -115,7 +115,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				Copy(combine.mesh.vertexCount, combine.mesh.uv, uvsVec2Array, ref offset);
 			}
@@ -124,7 +124,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				Copy(combine.mesh.vertexCount, combine.mesh.uv1, uv1sVec2Array, ref offset);
 			}
@@ -133,7 +133,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				CopyColors(combine.mesh.vertexCount, combine.mesh.colors, colorsArray, ref offset);
 			}
@@ -145,7 +145,7 @@ public class MeshOptimiser
 		offset = 0;
 		foreach (var combine in combines) 
 		{
-			if ((bool)combine.mesh)
+			if (combine.mesh)
 			{
 				if (generateStrips)
 				{
@@ -329,7 +329,7 @@ public class MeshOptimiser
 					parent.AddComponent<MeshRenderer>();
 				}
 				
-				MeshFilter filter = (MeshFilter)parent.GetComponent<MeshFilter>();
+				MeshFilter filter = parent.GetComponent<MeshFilter>();
 				filter.mesh = Combine(instances, generateTriangleStrips);
 				parent.renderer.material = (Material)de.Key;
 				parent.renderer.enabled = true;
@@ -347,7 +347,7 @@ public class MeshOptimiser
 				go.AddComponent(typeof (MeshFilter));
 				go.AddComponent("MeshRenderer");
 				go.renderer.material = (Material)de.Key;
-				MeshFilter filter = (MeshFilter)go.GetComponent<MeshFilter>();
+				MeshFilter filter = go.GetComponent<MeshFilter>();
 				filter.mesh = Combine(instances, generateTriangleStrips);
 			}
 		}

@@ -332,7 +332,7 @@ public class Player : MonoBehaviour {
 			alive = false;
 			StopAllCoroutines();
 			if (what != null) { 
-				instantiatedDeathMarker = Instantiate(deathMarker as GameObject, point, transform.rotation) as GameObject;
+				instantiatedDeathMarker = Instantiate(deathMarker, point, transform.rotation) as GameObject;
 				instantiatedDeathMarker.transform.parent = what.transform;
 				Countdown.Singleton.countdown = "GAME OVER";
 				GameModes.Singleton.current.OnGameComplete(speed, playTime);

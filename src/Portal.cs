@@ -20,7 +20,7 @@ public class Portal : MonoBehaviour {
 	
     public void Awake() {
         // Until a PortalEntrance reports another camera, the main camera is the viewer.
-        _viewer = Camera.main.camera;
+        _viewer = Camera.main;
         // Each portal gets its own copy of the depth-mask material.
         matsDepthMask = new Material[] { new Material(_depthMask) };
     }
@@ -236,7 +236,7 @@ public class Portal : MonoBehaviour {
             ObjectPool.Singleton.Destroy(this.gameObject);
         }
         _exitPosition = Vector3.zero;
-        _viewer = Camera.main.camera;
+        _viewer = Camera.main;
         _entrancePosition = Vector3.zero;
         _rotation = Quaternion.identity;
         _visible = false;

@@ -64,7 +64,7 @@ public class securefloat {
 		return x.realValue;
 	}
 	public static implicit operator securefloat(int x) {
-		return new securefloat((float)x);
+		return new securefloat(x);
 	}
 	public static explicit operator int(securefloat x) {
 		return (int)x.realValue;
