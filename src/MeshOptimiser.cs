@@ -95,8 +95,7 @@ public class MeshOptimiser
 			{
 				// The inverse transpose keeps normals perpendicular to surfaces under non-uniform
 				// scale.
-				Matrix4x4 invTranspose = combine.transform;
-				invTranspose = invTranspose.inverse.transpose;
+				Matrix4x4 invTranspose = combine.transform.inverse.transpose;
 				CopyNormal(combine.mesh.vertexCount, combine.mesh.normals, normalsVec3Array, ref offset, invTranspose);
 			}
 		}
@@ -106,8 +105,7 @@ public class MeshOptimiser
 		{
 			if (combine.mesh)
 			{
-				Matrix4x4 invTranspose = combine.transform;
-				invTranspose = invTranspose.inverse.transpose;
+				Matrix4x4 invTranspose = combine.transform.inverse.transpose;
 				CopyTangents(combine.mesh.vertexCount, combine.mesh.tangents, tangentsv4Array, ref offset, invTranspose);
 			}
 		}
@@ -277,7 +275,7 @@ public class MeshOptimiser
 			MeshInstance instance = new MeshInstance();
 			instance.mesh = filter.sharedMesh;
 			
-			if ((curRenderer != null && curRenderer.enabled && instance.mesh != null))
+			if (curRenderer != null && curRenderer.enabled && instance.mesh != null)
 			{
 				// Vertices end up in the parent's local space. A child at world x=5 under a parent
 				// at x=2, with no rotation or scale, lands at x=3.

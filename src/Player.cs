@@ -348,7 +348,7 @@ public class Player : MonoBehaviour {
 			destSpeed = 0;
 			rigidbody.velocity = Vector3.zero;
 			// Eased back to destSpeed 0 at 25 per second, this value takes 1.2 s to reach zero.
-			speed = 0 - 30;
+			speed = -30;
 			Game.Singleton.Reset();
 		}
 	}

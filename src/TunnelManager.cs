@@ -311,10 +311,10 @@ public class TunnelManager : MonoBehaviour
     int          themeID
   ) {
     var obj = endPoint.gameObject;
-    var endpointGO = null as GameObject;
+    GameObject endpointGO = null;
     var link = obj.GetComponent<LinkToSection>();
     var linkedToName = string.Empty;
-    var linkedTo = null as GameObject;
+    GameObject linkedTo = null;
     var newGOPos = Vector3.zero;
     var newEndPoints = new List<EndPoint>();
 
