@@ -16,8 +16,8 @@ public class GameModePortalHopper : GameMode
 	private float phaseTarget;
 	private float phaseCurrent;
 	private int phaseNumber = 1;
-	private int phase = 1;
-	private int phaseBeforePortal = 1;
+	private int phase = PhaseCollectOrbs;
+	private int phaseBeforePortal = PhaseCollectOrbs;
 	private int _fastestSpeed = 100;
 	private int _initialSpeed = 100;
 	private securefloat _sfTargetSpeed = new securefloat();

@@ -23,7 +23,7 @@ public class SpeedHackDetector : MonoBehaviour {
 			TimeSpan span = DateTime.Now.Subtract(dt);
 			
 			// Resync - may be less accurate, but repeat failures need detection
-			if (span.Ticks/10000000f < 0.12f) {
+			if (span.TotalSeconds < 0.12f) {
 				failureCounts = 0;
 			} else {
 				// Speedhacks (and lag spikes) can make this detector fail.
