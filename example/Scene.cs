@@ -83,14 +83,14 @@ public static partial class SceneBuilder {
 		looper.obj2 = Cube("IntroBlock2", intro.transform, new Vector3(0, 0, -5), new Vector3(6, 6, 2));
 		looper.logo = Cube("IntroLogo", m, new Vector3(-6, 10.2f, 1), new Vector3(8, 1.2f, 0.1f));
 
-		// Shown only on desktop players and in the editor (J34).
+		// Shown only on desktop players and in the editor.
 		GameObject desktopNote = Text("TextDesktopOnly", m, new Vector3(-6, -10.5f, 0), "DESKTOP VERSION");
 		Cube("DesktopOnlyUnderline", desktopNote.transform, new Vector3(0, -0.8f, 0), new Vector3(6, 0.1f, 0.1f));
 		OSDependantDisabler disabler = desktopNote.AddComponent<OSDependantDisabler>();
 		disabler.enableOnWindowsWebPlayer = false;
 		disabler.enableOnOSXWebPlayer = false;
 
-		// High-score table (J24, J25); HighScores.Awake copies the first row nine times downwards.
+		// High-score table; HighScores.Awake copies the first row nine times downwards.
 		GameObject rows = new GameObject("HighScoreRows");
 		rows.transform.parent = hsObject.transform;
 		rows.transform.localPosition = Vector3.zero;
@@ -173,7 +173,7 @@ public static partial class SceneBuilder {
 		GameModeMomentum momentum = Mode<GameModeMomentum>(modesObj, posInvisible, "MOMENTUM",
 			"FUEL RUNS OUT.^HIT THE ORBS TO KEEP GOING.", "3", out t);
 
-		// Editor only: the menu skips it outside the editor (J09).
+		// Editor only: the menu skips it outside the editor.
 		GameModePortalHopper hopper = Mode<GameModePortalHopper>(modesObj, posInvisible, "PORTAL HOPPER",
 			"COLLECT THE ORBS,^THEN FIND THE PORTAL.", "4", out t);
 		hopper.editorOnly = true;
@@ -215,7 +215,7 @@ public static partial class SceneBuilder {
 
 		new GameObject("CursorManager").AddComponent<CursorManager>();
 
-		// Scenery merged at launch, two blocks of one material and one of another (J31).
+		// Scenery merged at launch, two blocks of one material and one of another.
 		GameObject scenery = new GameObject("MenuScenery");
 		scenery.transform.position = MenuOrigin + new Vector3(-22, -6, 20);
 		scenery.AddComponent<MeshOptimiseOnStartup>();
@@ -224,7 +224,7 @@ public static partial class SceneBuilder {
 		Cube("SceneryBlockA2", scenery.transform, new Vector3(3, 0, 0), new Vector3(2, 2, 2)).renderer.sharedMaterial = matA;
 		Cube("SceneryBlockB", scenery.transform, new Vector3(0, 3, 0), new Vector3(2, 2, 2)).renderer.sharedMaterial = matB;
 
-		// A portal made at launch, away from the tunnels (J35).
+		// A portal made at launch, away from the tunnels.
 		GameObject portal = Cube("InstantPortal", null, new Vector3(0, -3000, 0), new Vector3(40, 40, 1));
 		portal.AddComponent<InstantPortal>().destination =
 			Cube("InstantPortalDestination", null, new Vector3(0, -3000, 400), new Vector3(40, 40, 1));

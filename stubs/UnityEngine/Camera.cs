@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-	public partial class Camera : Behaviour {
+	public class Camera : Behaviour {
 		[NonSerialized] bool _customProjection;
 		[NonSerialized] Matrix4x4 _projection;
 
@@ -111,7 +111,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public static partial class GeometryUtility {
+	public static class GeometryUtility {
 		// Left, right, bottom, top, near, far; normals point into the frustum.
 		public static Plane[] CalculateFrustumPlanes(Camera camera) {
 			Matrix4x4 m = camera.projectionMatrix * camera.worldToCameraMatrix;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public partial class Renderer : Component {
+	public class Renderer : Component {
 		Material[] _materials = new Material[0];
 		// The materials this renderer copied for itself (Renderer.material / materials).
 		[NonSerialized] List<Material> _own;
@@ -71,14 +71,14 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class MeshRenderer : Renderer {
+	public class MeshRenderer : Renderer {
 	}
 
-	public partial class TrailRenderer : Renderer {
+	public class TrailRenderer : Renderer {
 	}
 
 	// A line through world-space positions.
-	public partial class LineRenderer : Renderer {
+	public class LineRenderer : Renderer {
 		internal Vector3[] positions = new Vector3[] { new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, 1f) };
 		internal float startWidth = 1f, endWidth = 1f;
 
@@ -106,7 +106,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class MeshFilter : Component {
+	public class MeshFilter : Component {
 		Mesh _mesh;
 		[NonSerialized] Mesh _own;
 
@@ -128,7 +128,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class Mesh : Object {
+	public class Mesh : Object {
 		Vector3[] _vertices = new Vector3[0];
 		Vector3[] _normals = new Vector3[0];
 		Vector4[] _tangents = new Vector4[0];
@@ -231,7 +231,7 @@ namespace UnityEngine {
 	}
 
 	// A material's colour and float/colour properties; color is the "_Color" property.
-	public partial class Material : Object {
+	public class Material : Object {
 		Dictionary<string, Color> _colors = new Dictionary<string, Color>();
 		Dictionary<string, float> _floats = new Dictionary<string, float>();
 
@@ -264,12 +264,12 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class TextMesh : Component {
+	public class TextMesh : Component {
 		public string text { get; set; } = "";
 	}
 
 	// Play/Pause/Stop and the settings are kept; no sound is made. Play after Pause resumes from time.
-	public partial class AudioSource : Behaviour {
+	public class AudioSource : Behaviour {
 		float _volume = 1f;
 
 		public AudioClip clip { get; set; }
@@ -289,7 +289,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class AudioClip : Object {
+	public class AudioClip : Object {
 		readonly float _length;
 
 		// For the host: a clip of the given length in seconds.
@@ -300,15 +300,15 @@ namespace UnityEngine {
 		public float length { get { return _length; } }
 	}
 
-	public partial class GUIElement : Behaviour {
+	public class GUIElement : Behaviour {
 	}
 
-	public partial class GUITexture : GUIElement {
+	public class GUITexture : GUIElement {
 	}
 
-	public partial class Texture : Object {
+	public class Texture : Object {
 	}
 
-	public partial class Cubemap : Texture {
+	public class Cubemap : Texture {
 	}
 }

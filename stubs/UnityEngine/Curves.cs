@@ -2,7 +2,7 @@
 using System;
 
 namespace UnityEngine {
-	public partial struct Keyframe {
+	public struct Keyframe {
 		float _time, _value;
 
 		public Keyframe(float time, float value) {
@@ -14,7 +14,7 @@ namespace UnityEngine {
 		public float value { get { return _value; } set { _value = value; } }
 	}
 
-	public partial class AnimationCurve {
+	public class AnimationCurve {
 		Keyframe[] _keys;
 
 		public AnimationCurve(params Keyframe[] keys) {

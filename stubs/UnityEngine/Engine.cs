@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine {
-	public static partial class Engine {
+	public static class Engine {
 		// Settings the host sets.
 		public static bool IsEditor;
 		public static RuntimePlatform Platform = RuntimePlatform.WindowsWebPlayer;

@@ -2,10 +2,10 @@
 using System;
 
 namespace UnityEngine {
-	public partial struct Vector2 {
+	public struct Vector2 {
 	}
 
-	public partial struct Vector3 {
+	public struct Vector3 {
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) {
@@ -68,7 +68,7 @@ namespace UnityEngine {
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 	}
 
-	public partial struct Vector4 {
+	public struct Vector4 {
 		public float x, y, z, w;
 
 		public Vector4(float x, float y, float z, float w) {
@@ -80,7 +80,7 @@ namespace UnityEngine {
 	}
 
 	// A rotation (x, y, z, w); angles are in degrees.
-	public partial struct Quaternion {
+	public struct Quaternion {
 		public float x, y, z, w;
 
 		internal Quaternion(float x, float y, float z, float w) {
@@ -170,7 +170,7 @@ namespace UnityEngine {
 	}
 
 	// A 4x4 matrix; mRC is row R, column C. Points are columns: m * (x, y, z, 1).
-	public partial struct Matrix4x4 {
+	public struct Matrix4x4 {
 		public float m00, m10, m20, m30;
 		public float m01, m11, m21, m31;
 		public float m02, m12, m22, m32;
@@ -306,7 +306,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial struct Color {
+	public struct Color {
 		public float r, g, b, a;
 
 		public Color(float r, float g, float b) : this(r, g, b, 1f) {
@@ -336,7 +336,7 @@ namespace UnityEngine {
 	}
 
 	// A rectangle from (x, y) with width and height; setting an edge keeps the opposite edge.
-	public partial struct Rect {
+	public struct Rect {
 		float _x, _y, _width, _height;
 
 		public Rect(float left, float top, float width, float height) {
@@ -378,7 +378,7 @@ namespace UnityEngine {
 	}
 
 	// An axis-aligned box.
-	public partial struct Bounds {
+	public struct Bounds {
 		Vector3 _center, _extents;
 
 		internal Bounds(Vector3 center, Vector3 size) {
@@ -401,7 +401,7 @@ namespace UnityEngine {
 	}
 
 	// A half-line; the direction is kept normalized.
-	public partial struct Ray {
+	public struct Ray {
 		Vector3 _origin, _direction;
 
 		internal Ray(Vector3 origin, Vector3 direction) {
@@ -414,7 +414,7 @@ namespace UnityEngine {
 	}
 
 	// The points p with Dot(normal, p) + distance == 0; the normal is kept normalized.
-	public partial struct Plane {
+	public struct Plane {
 		Vector3 _normal;
 		float _distance;
 
@@ -427,7 +427,7 @@ namespace UnityEngine {
 		internal float distance { get { return _distance; } }
 	}
 
-	public partial struct Mathf {
+	public struct Mathf {
 		public const float PI = (float)Math.PI;
 		internal const float Deg2Rad = PI / 180f;
 

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 
 namespace UnityEngine {
-	public partial class Object {
+	public class Object {
 		internal bool destroyed;
 		string objName = string.Empty;
 
@@ -185,7 +185,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public sealed partial class GameObject : Object {
+	public sealed class GameObject : Object {
 		internal static List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
 		internal bool isActive = true;
@@ -351,7 +351,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class Component : Object {
+	public class Component : Object {
 		internal GameObject go;
 
 		public GameObject gameObject { get { return go; } }
@@ -385,7 +385,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class Behaviour : Component {
+	public class Behaviour : Component {
 		internal bool enabledFlag = true;
 		internal int awake;	// 0 not yet, 1 in Awake, 2 done
 		internal bool on;	// OnEnable delivered and OnDisable not since
@@ -399,7 +399,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class MonoBehaviour : Behaviour {
+	public class MonoBehaviour : Behaviour {
 		internal bool started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) {
@@ -434,7 +434,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class Transform : Component {
+	public class Transform : Component {
 		Vector3 lp;
 		Quaternion lr = Quaternion.identity;
 		Vector3 ls = new Vector3(1, 1, 1);
@@ -535,10 +535,10 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class YieldInstruction {
+	public class YieldInstruction {
 	}
 
-	public sealed partial class WaitForSeconds : YieldInstruction {
+	public sealed class WaitForSeconds : YieldInstruction {
 		internal readonly float seconds;
 
 		public WaitForSeconds(float seconds) {
@@ -547,7 +547,7 @@ namespace UnityEngine {
 	}
 
 	// Also the running state of one coroutine.
-	public sealed partial class Coroutine : YieldInstruction {
+	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
 		internal string method;
@@ -561,6 +561,6 @@ namespace UnityEngine {
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
-	public sealed partial class SerializeField : Attribute {
+	public sealed class SerializeField : Attribute {
 	}
 }

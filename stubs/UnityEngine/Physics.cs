@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-	public partial class Collider : Component {
+	public class Collider : Component {
 		public bool isTrigger { get; set; }
 
 		// The collider as a world-space oriented box.
@@ -49,7 +49,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class BoxCollider : Collider {
+	public class BoxCollider : Collider {
 		public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
 
 		internal override OrientedBox GetBox() {
@@ -62,7 +62,7 @@ namespace UnityEngine {
 	}
 
 	// A world-space oriented box: centre, unit axes and the half extents along them.
-	internal partial struct OrientedBox {
+	internal struct OrientedBox {
 		internal Vector3 center;
 		internal Vector3[] axes;
 		internal float[] half;
@@ -72,12 +72,12 @@ namespace UnityEngine {
 		}
 	}
 
-	public partial class Rigidbody : Component {
+	public class Rigidbody : Component {
 		[field: NonSerialized] public Vector3 velocity { get; set; }
 		[field: NonSerialized] public Vector3 angularVelocity { get; set; }
 	}
 
-	public partial class Collision {
+	public class Collision {
 		readonly Collider _collider;
 
 		internal Collision(Collider collider) {
@@ -86,7 +86,7 @@ namespace UnityEngine {
 		public Collider collider { get { return _collider; } }
 	}
 
-	public partial struct RaycastHit {
+	public struct RaycastHit {
 		internal Vector3 _point;
 		internal float _distance;
 		internal Collider _collider;
@@ -95,13 +95,13 @@ namespace UnityEngine {
 		public Transform transform { get { return _collider != null ? _collider.transform : null; } }
 	}
 
-	public static partial class Physics {
+	public static class Physics {
 		const int IgnoreRaycastLayer = 2;
 		static readonly HashSet<int> ignoredLayers = new HashSet<int>();
 		// Pairs touching at the last step, in the order they were found.
 		static readonly List<Contact> contacts = new List<Contact>();
 
-		internal partial struct Contact : IEquatable<Contact> {
+		internal struct Contact : IEquatable<Contact> {
 			public Collider a, b;
 			public bool trigger;
 

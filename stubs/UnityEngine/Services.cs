@@ -10,12 +10,12 @@ using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine {
-	public static partial class Time {
+	public static class Time {
 		public static float time { get { return (float)Engine.time; } }
 		public static float deltaTime { get { return Engine.deltaTime; } }
 	}
 
-	public static partial class Input {
+	public static class Input {
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		internal static readonly bool[] held = new bool[3], down = new bool[3], up = new bool[3];
 		internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
@@ -86,7 +86,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public static partial class Screen {
+	public static class Screen {
 		internal static int w = 1024, h = 768;
 
 		public static int width { get { return w; } }
@@ -95,7 +95,7 @@ namespace UnityEngine {
 		public static bool showCursor { get; set; } = true;
 	}
 
-	public static partial class Application {
+	public static class Application {
 		public static bool isEditor { get { return Engine.IsEditor; } }
 		public static RuntimePlatform platform { get { return Engine.Platform; } }
 		public static bool runInBackground { get; set; }
@@ -126,27 +126,27 @@ namespace UnityEngine {
 		}
 	}
 
-	public static partial class QualitySettings {
+	public static class QualitySettings {
 		public static QualityLevel currentLevel { get; set; } = QualityLevel.Good;
 	}
 
-	public static partial class RenderSettings {
+	public static class RenderSettings {
 		public static float fogEndDistance { get; set; } = 300;
 	}
 
-	public static partial class SystemInfo {
+	public static class SystemInfo {
 		// Shader model 3.0: image effects run.
 		public static int graphicsShaderLevel { get { return 30; } }
 	}
 
-	public partial class AudioListener : Behaviour {
+	public class AudioListener : Behaviour {
 		public static bool pause { get; set; }
 		public static float volume { get; set; } = 1;
 	}
 
 	// A file at Engine.PrefsPath, loaded on first use and written by Save(). One key a line:
 	// type<TAB>key<TAB>value, with backslash, tab, CR and LF escaped.
-	public static partial class PlayerPrefs {
+	public static class PlayerPrefs {
 		static Dictionary<string, KeyValuePair<char, string>> prefs;
 
 		static Dictionary<string, KeyValuePair<char, string>> Prefs {
@@ -232,7 +232,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public static partial class Random {
+	public static class Random {
 		static System.Random rng = new System.Random();
 
 		internal static void Reseed(int? seed) {
@@ -272,7 +272,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public static partial class Debug {
+	public static class Debug {
 		public static void Log(object message) {
 			Engine.Write(message == null ? "Null" : message.ToString());
 		}
@@ -283,7 +283,7 @@ namespace UnityEngine {
 	}
 
 	// A real HTTP GET, run in the background; a coroutine that yields it resumes once it is done.
-	public partial class WWW {
+	public class WWW {
 		static readonly HttpClient client = new HttpClient();
 		volatile bool done;
 		string body = string.Empty;
